@@ -42,7 +42,7 @@ namespace Tests
         [InlineData(SystemsNames.Wza24, "wza24", null)]
         [InlineData(SystemsNames.Rada24, "rada24", null)]
         [InlineData(SystemsNames.Councillo, "councillo", "10")]
-        public async Task signsInAndForwardsTwoPilotsVotes(SystemsNames name, string recordedAs, string recordedGid)
+        public async Task signsInAndForwardsTwoPilotsVotes(SystemsNames name, string recordedAs, string? recordedGid)
         {
             SystemAuth auth = await _endpointHelper.systemAuthorization(system(name), "1001", "abc123");
             Assert.Equal("ok", auth.Response);

@@ -16,7 +16,7 @@ namespace VotingStub
             var builder = WebApplication.CreateBuilder(args);
             if (builder.Configuration["urls"] == null)
                 builder.WebHost.UseUrls("http://127.0.0.1:5080");
-            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
 
             string md5Start = Environment.GetEnvironmentVariable("RADA24_MD5_START") ?? string.Empty;
