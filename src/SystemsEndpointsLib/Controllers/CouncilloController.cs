@@ -145,14 +145,15 @@ namespace SystemsEndpointsLib.Controllers
 
                 string result = await response.Content.ReadAsStringAsync();
                 CouncilloLoginResponse res = JsonConvert.DeserializeObject<CouncilloLoginResponse>(result);
-                string info = res.isSuccess == true ? "przyjal" : "odrzucil";
+                bool accepted = res.isSuccess == true;
 
                 if (vote != "7")
                 {
+                    string info = accepted ? "przyjal" : "odrzucil";
                     _logger.logInfoToFile($"Serwer councillo {info} glos aid:{_clientId} gid:{gid} pilot:{pilotId} glos:{vote}");
                 }
 
-                return res.isSuccess == true ? "ok" : "error";
+                return accepted ? "ok" : "error";
             }
             catch (Exception ex)
             {
