@@ -34,7 +34,7 @@ namespace Systems.Controllers
                     Password = tk
                 };
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var requestMessage = GetRequest(_endpoints._getQuizAuth, HttpMethod.Post, login);
                 var result = await client.SendAsync(requestMessage);
                 var res = await result.Content.ReadAsStringAsync();

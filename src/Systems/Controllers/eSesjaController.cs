@@ -32,7 +32,7 @@ namespace Systems.Controllers
             SystemAuth sysAuth = new ();
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 // id and kod go into the query string as they are, without URL encoding.
                 HttpResponseMessage response = await client.GetAsync(_endpoints._esesjaGetRidUrl + "id=" + aid + "&kod=" + tk);
                 response.EnsureSuccessStatusCode();
@@ -112,7 +112,7 @@ namespace Systems.Controllers
             _users = new List<eSesjaUser>();
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 // piloty=1 is part of the request as the service expects it.
                 HttpResponseMessage response = await client.GetAsync(_endpoints._esesjaGetUsersUrl + "id=" + aid + "&kod=" + tk + "&piloty=1");
                 response.EnsureSuccessStatusCode();
@@ -171,7 +171,7 @@ namespace Systems.Controllers
         {
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 // Only the first entry with a matching micid is used if several share a device.
                 eSesjaUser? user = _users.Where(x => x.micid == pilotId).FirstOrDefault();

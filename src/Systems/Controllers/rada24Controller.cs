@@ -39,7 +39,7 @@ namespace Systems.Controllers
             SystemAuth sysAuth = new SystemAuth();
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(_endpoints._getUsersUrl + "id=" + aid + "&kod=" + tk);
                 response.EnsureSuccessStatusCode();
 
@@ -139,7 +139,7 @@ namespace Systems.Controllers
                 // it is sent with the hash.
                 int number = RandomNumberGenerator.GetInt32(100000, 999999);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 
                 Rada24User? user = _users.Where(x => x.micid == pilotId).FirstOrDefault();
                 if (user == null)

@@ -37,7 +37,7 @@ namespace Systems.Controllers
             SystemAuth sysAuth = new SystemAuth();
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 // The code and aid go unencoded into the query string.
                 HttpResponseMessage response = await client.GetAsync(_endpoints._wzaCheckAidUrl + "code=" + token + "&aid=" + aid);
                 response.EnsureSuccessStatusCode();
@@ -98,7 +98,7 @@ namespace Systems.Controllers
         {
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 Dictionary<string, string> parameters = new Dictionary<string, string>
                 {

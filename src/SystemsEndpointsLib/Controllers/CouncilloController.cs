@@ -40,7 +40,7 @@ namespace SystemsEndpointsLib.Controllers
             SystemAuth sysAuth = new SystemAuth();
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 CouncilloLoginObject login = new CouncilloLoginObject()
                 {
                     login = aid,
@@ -118,7 +118,7 @@ namespace SystemsEndpointsLib.Controllers
         {
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 CouncilloUser? user = _users.Where(x => x.assignDeviceCode == pilotId).FirstOrDefault();
                 if (user == null)
