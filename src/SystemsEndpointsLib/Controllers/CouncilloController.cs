@@ -50,7 +50,6 @@ namespace SystemsEndpointsLib.Controllers
                 HttpResponseMessage response = await client.PostAsync(_endpoints._loginUrl, content);
 
                 string responseBody = await response.Content.ReadAsStringAsync();
-                client.Dispose();
 
                 CouncilloLoginResponse res = JsonConvert.DeserializeObject<CouncilloLoginResponse>(responseBody);
                 if (res.isSuccess != true)
